@@ -1,0 +1,10 @@
+namespace Belveza.DMS.EloNativeClient
+{
+    public class DocumentObject : FileSystemObject
+    {
+		public DocumentObject()
+		{
+
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace Belveza.DMS.EloNativeClient
+{
+    public class FolderObject : FileSystemObject
+    {
+		public FolderObject()
+		{
+		}
+	}
+}
