@@ -59,7 +59,7 @@ namespace Belveza.DMS.EloNativeClient.ELO
 
         IDmsObjectTable IDmsRepository.GetObjectTable(string objectid, DmsEnumTypeFilter typeFilter)
         {
-            return GetObjectTable(lookupID(objectid), typeFilter);
+            return GetObjectTable(lookupID(objectid), (EloEnumTypeFilter)typeFilter);
         }
 
         DmsPathInformation IDmsRepository.GetArcPath(string objectid)
@@ -1259,7 +1259,7 @@ namespace Belveza.DMS.EloNativeClient.ELO
 
             DataTable data = dbGetDataTable(sql);
 
-            return (EloObjectTable)data;
+            return new EloObjectTable(data);
         }
 
         public EloSortOrder GetSortOrder(int objectid)

@@ -396,5 +396,10 @@ namespace Belveza.DMS.EloNativeClient.ELO
 		{
 			m_date = date;
 		}
+
+		public override string ToString()
+		{
+			return m_date.ToString("yyyy.MM.dd.HH.mm.ss");
+		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using Zip = ICSharpCode.SharpZipLib.Zip;
 
 namespace Belveza.DMS.EloNativeClient.ZLib
 {

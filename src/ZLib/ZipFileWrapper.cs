@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
-using Belveza.DMS.EloNativeClient.ZLib.Zip;
+using ICSharpCode.SharpZipLib.Zip;
+using Zip = ICSharpCode.SharpZipLib.Zip;
 
 namespace Belveza.DMS.EloNativeClient.ZLib
 {
@@ -50,8 +51,8 @@ namespace Belveza.DMS.EloNativeClient.ZLib
 				if(!m_zipFile.IsUpdating)
 					m_zipFile.BeginUpdate();
 
-				m_zipFile.Add(fileName, CompressionMethod.Deflated,
-					System.IO.Path.GetFileName(fileName));
+				m_zipFile.Add(new StaticDiskDataSource(fileName),
+					System.IO.Path.GetFileName(fileName), CompressionMethod.Deflated);
 			}
 			else
 			{
