@@ -54,7 +54,7 @@ namespace Belveza.DMS.EloNativeClient.ELO
 			if (m_doctype != -1) fields.Add(string.Format("objmask = {0}", m_doctype));
 			if (m_condition != "") fields.Add(m_condition);
 			if (m_short != null) fields.Add(string.Format("objshort {1} '{0}'", EscapeSQLString(m_short,ref compareop), compareop));
-			if (m_memo != null) fields.Add(string.Format("objmemo {1} '{0}'", EscapeSQLString(m_memo, ref compareop), compareop));
+			if (m_memo != null) fields.Add(string.Format("objdesc {1} '{0}'", EscapeSQLString(m_memo, ref compareop), compareop));
 			if (m_userid != -1) fields.Add(string.Format("objuser = {0}", m_userid));
 			
 			//metadata
