@@ -322,7 +322,7 @@ namespace Belveza.DMS.EloNativeClient.ELO.Replication
 					EloPathInformation epi = this.m_eloarchive.GetArcPath (objectid,false);
 				
 					doc.AppendChild (xml.CreateElement ("arcpath")).InnerText = epi.ArcPath;
-					doc.AppendChild (xml.CreateElement ("parentguids")).InnerText = string.Join (EloGlobal.Delimiter,(string[])epi.GUIDList.ToArray (typeof(string)));
+					doc.AppendChild (xml.CreateElement ("parentguids")).InnerText = string.Join (EloGlobal.Delimiter,Array.ConvertAll ((Guid[])epi.GUIDList.ToArray (typeof(Guid)),m_eloarchive.escapeGuid));
 				}
 
 				//Version information
@@ -347,7 +347,7 @@ namespace Belveza.DMS.EloNativeClient.ELO.Replication
 						if (exportdocs)
 						{
 							int local_documentid = version.DocumentID;
-							string path = this.m_eloarchive.GetDocumentPath (ref objectid, ref local_documentid);
+							string path = this.m_eloarchive.ELOHelper.GetDocumentPath (local_documentid);
 							string newpath = Path.Combine (m_exportpath,local_documentid.ToString("X8") + Path.GetExtension (path));
 
 							if (File.Exists (path))
@@ -627,7 +627,7 @@ namespace Belveza.DMS.EloNativeClient.ELO.Replication
 						string[] parentguids = root.SelectSingleNode ("parentguids").InnerText.Split(EloGlobal.Delimiter.ToCharArray());
 						parentid = 1;
 						levelcount = 0;
-						for (int i = parentguids.GetUpperBound(0);i >= 0 ;i--)
+						for (int i = 0;i <= parentguids.GetUpperBound(0) ;i++)
 						{
 		
 							if (parentguids[i] == sguid)
@@ -717,7 +717,7 @@ namespace Belveza.DMS.EloNativeClient.ELO.Replication
 						
 							dthis.SetValue ("histversion",version.Attributes["version"].InnerText);
 							dthis.SetValue("histcomment",version.Attributes["comment"].InnerText);
-							dthis.SetValue("createdate",version.Attributes["createdate"].InnerText);
+							dthis.SetValue("createdate",m_eloarchive.getELODate (ParseDate (version.Attributes["createdate"].InnerText)));
 							dthis.SetValue("userid",m_eloarchive.UserID);
 							dthis.SetValue("doctstamp",version.Attributes["timestamp"].InnerText);
 							dthis.SetValue("docguid",version.Attributes["guid"].InnerText);
