@@ -184,7 +184,7 @@ namespace Belveza.DMS.EloNativeClient.Tests
 		}
 
 		[Fact]
-		public void SearchFindsByShortMemoMaskAndKey()
+		public void SearchFindsByShortMemoMaskKeyUserAndDates()
 		{
 			EloArchive archive = m_fixture.OpenArchive();
 			ArchiveFixture.AddInvoiceMask(archive);
@@ -214,6 +214,16 @@ namespace Belveza.DMS.EloNativeClient.Tests
 			search.MetaData.Add("number", "4711");
 			Assert.Equal(1, search.Commit());
 			Assert.Equal("Invoice 4711", search.Results[0].Short);
+
+			search = archive.CreateSearch();
+			search.UserID = 0;
+			search.Short = "Letter";
+			search.InsertDate1 = new DateTime(2000, 1, 1);
+			search.InsertDate2 = DateTime.Today;
+			search.DocumentDate1 = DateTime.Today;
+			Assert.Equal(1, search.Commit());
+			search.DocumentDate1 = DateTime.Today.AddDays(-1);
+			Assert.Equal(0, search.Commit());
 		}
 
 		[Fact]
