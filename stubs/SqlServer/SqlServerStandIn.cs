@@ -75,11 +75,9 @@ namespace Stubs.SqlServer
 				{
 					session.Run();
 				}
-				catch (IOException)
+				catch (Exception)
 				{
-				}
-				catch (ObjectDisposedException)
-				{
+					// A broken connection, or a request that the stand-in cannot read: drop the client.
 				}
 			}
 			lock (m_clients)
