@@ -1,9 +1,11 @@
 using System;
 using System.Data;
+using System.IO;
 using Belveza.DMS.EloNativeClient.ELO;
 using Belveza.DMS.ObjectLibrary;
 using Belveza.DMS.ObjectLibrary.Workflow;
 using Microsoft.Data.SqlClient;
+using Stubs.SqlServer;
 using Xunit;
 
 namespace Belveza.DMS.EloNativeClient.Tests
@@ -40,6 +42,9 @@ namespace Belveza.DMS.EloNativeClient.Tests
 			Assert.Equal("¶A¶B", archive.GetArcPath(folderid, true).ArcPath);
 			Assert.Equal("¶A", ((EloPathInformation)((IDmsRepository)archive).GetArcPath(folderid.ToString())).ArcPath);
 			Assert.Equal(info.GUIDList[0], archive.GetArcPath(folderid).GUIDList[0]);
+
+			int slashid = (int)archive.CreateStructure("/A/B").IDList[1];
+			Assert.Equal(slashid, archive.LookupIndex("/A/B"));
 		}
 
 		[Fact]
@@ -285,6 +290,14 @@ namespace Belveza.DMS.EloNativeClient.Tests
 			Assert.Throws<SqlException>(() => archive.GetDataTable("SELECT * FROM nosuchtable"));
 			Assert.Equal(-1, archive.LookupIndex("¶No¶Such¶Path"));
 			Assert.Equal(-1, archive.LookupMaskName("NoSuchMask"));
+
+			// No SQL Server listens at DBHostName: the connection fails although the ELO server is there.
+			SqlServerStandIn stopped = new SqlServerStandIn(Path.Combine(m_fixture.Folder, "stopped"));
+			stopped.Dispose();
+			EloArchive offline = m_fixture.OpenArchive();
+			offline.Config.DBHostName = stopped.DataSource;
+			Assert.True(offline.CheckELOConnection());
+			Assert.False(offline.CheckConnection());
 		}
 	}
 }

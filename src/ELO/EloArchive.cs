@@ -790,7 +790,7 @@ namespace Belveza.DMS.EloNativeClient.ELO
         #region Public Methods
         public bool CheckConnection()
         {
-            bool result = true;
+            bool result = false;
             if (CheckDBConnection())
                 result = CheckELOConnection();
             return result;
@@ -1356,7 +1356,7 @@ namespace Belveza.DMS.EloNativeClient.ELO
                 delim = m_config.Delimiter;
             else
                 delim = arcpath.Substring(0, 1);
-            return LookupIndex(EloPathInformation.FromArcPath(arcpath, EloGlobal.Delimiter));
+            return LookupIndex(EloPathInformation.FromArcPath(arcpath, delim));
         }
         public int LookupIndex(EloPathInformation info)
         {
