@@ -75,7 +75,9 @@ namespace Belveza.DMS.EloNativeClient
 			DataColumn dc = m_innerrow.Table.Columns[colname];
 			if (dc != null)
 			{
-				if (! value.GetType().Equals(dc.DataType))
+				if (value == null)
+					value = DBNull.Value;
+				else if (! value.GetType().Equals(dc.DataType) && ! value.Equals(DBNull.Value))
 					value = Convert.ChangeType(value, dc.DataType);
 
 				m_innerrow[dc.ColumnName] = value;

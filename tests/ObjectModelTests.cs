@@ -79,6 +79,10 @@ namespace Belveza.DMS.EloNativeClient.Tests
 
 			row.SetValue("i", "42");
 			Assert.Equal(42, ((DataRow)row)["i"]);
+			row.SetValue("i", DBNull.Value);
+			row.SetValue("s", null);
+			Assert.Equal(DBNull.Value, ((DataRow)row)["i"]);
+			Assert.Equal(DBNull.Value, ((DataRow)row)["s"]);
 		}
 
 		[Fact]
