@@ -4,6 +4,7 @@ using System.IO;
 using Belveza.DMS.EloNativeClient.ELO;
 using Belveza.DMS.EloNativeClient.ELO.Replication;
 using Belveza.DMS.ObjectLibrary;
+using Microsoft.Data.SqlClient;
 using Xunit;
 
 namespace Belveza.DMS.EloNativeClient.Tests
@@ -110,6 +111,7 @@ namespace Belveza.DMS.EloNativeClient.Tests
 		{
 			EloArchive source = m_fixture.OpenArchive();
 			int folderid = source.LookupIndex(source.CreateStructure("¶Branch"));
+			int subid = source.LookupIndex(source.CreateStructure("¶Branch¶Sub"));
 			DmsDocument doc = ArchiveFixture.AddDocument(source, folderid, "report", "", "");
 			checkIn(source, doc, "report.txt", "numbers");
 			EloReplEngine engine = new EloReplEngine(source);
@@ -120,6 +122,7 @@ namespace Belveza.DMS.EloNativeClient.Tests
 			string branch = Path.Combine(engine.ExportPath, "Branch." + source.ReadObject(folderid).GUID);
 			Assert.True(File.Exists(Path.Combine(branch, escape(source.ReadObject(folderid).GUID) + ".xml")));
 			Assert.True(File.Exists(Path.Combine(branch, escape(doc.GUID) + ".xml")));
+			Assert.True(File.Exists(Path.Combine(branch, escape(source.ReadObject(subid).GUID) + ".xml")));
 			Assert.Equal("numbers", File.ReadAllText(Path.Combine(branch, doc.DocumentID.ToString("X8") + ".txt")));
 		}
 
@@ -154,6 +157,28 @@ namespace Belveza.DMS.EloNativeClient.Tests
 
 			foreach (int id in new int[] { folderid, subid, first.ID, second.ID })
 				Assert.Equal("(1)", source.ReadObject(id).Replset);
+		}
+
+		[Fact]
+		public void ExportAndImportErrorsReachTheCaller()
+		{
+			EloArchive source = m_fixture.OpenArchive();
+			DmsDocument doc = ArchiveFixture.AddDocument(source, 1, "lost", "", "");
+			EloReplEngine engine = new EloReplEngine(source);
+			string folder = newFolder();
+			engine.ExportPath = Path.Combine(folder, "missing");
+			Assert.Throws<DirectoryNotFoundException>(() => engine.ExportSingleObject(doc.ID, false));
+
+			File.WriteAllText(Path.Combine(folder, "masks.xml"), "<masks><mask name=\"Invoice\"><lines /></mask></masks>");
+			Assert.Throws<NullReferenceException>(() => engine.ImportMasks(Path.Combine(folder, "masks.xml")));
+			File.WriteAllText(Path.Combine(folder, "replsets.xml"), "<replsets><replset rsid=\"x\" /></replsets>");
+			Assert.Throws<FormatException>(() => engine.ImportReplSet(Path.Combine(folder, "replsets.xml")));
+
+			ArchiveFixture.AddInvoiceMask(source);
+			ArchiveFixture.Execute(source, "DROP TABLE masklines");
+			ArchiveFixture.Execute(source, "DROP TABLE replsetnames");
+			Assert.Throws<SqlException>(() => engine.ExportMasks(Path.Combine(folder, "masks.xml")));
+			Assert.Throws<SqlException>(() => engine.ExportReplSets(Path.Combine(folder, "replsets.xml")));
 		}
 
 		[Fact]

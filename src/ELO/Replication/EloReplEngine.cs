@@ -174,6 +174,7 @@ namespace Belveza.DMS.EloNativeClient.ELO.Replication
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 
 			OnXmlDocumentSave (xml,filename);
@@ -207,6 +208,7 @@ namespace Belveza.DMS.EloNativeClient.ELO.Replication
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 
 			OnXmlDocumentSave (xml,filename);
@@ -261,8 +263,12 @@ namespace Belveza.DMS.EloNativeClient.ELO.Replication
 					
 					if (childtype >= OtypeRegister)
 						this.ExportSingleObject (childid,true);
-					else if (recursive)
-						this.ExportBranch (childid,true,levelcount + 1);
+					else
+					{
+						this.ExportSingleObject (childid,false);
+						if (recursive)
+							this.ExportBranch (childid,true,levelcount + 1);
+					}
 
 				}
 				if (levelcount == 0)
@@ -398,6 +404,7 @@ namespace Belveza.DMS.EloNativeClient.ELO.Replication
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 
 			return result;
@@ -526,6 +533,7 @@ namespace Belveza.DMS.EloNativeClient.ELO.Replication
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 
 		}
@@ -567,6 +575,7 @@ namespace Belveza.DMS.EloNativeClient.ELO.Replication
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 
 		}
