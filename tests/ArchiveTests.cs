@@ -41,10 +41,17 @@ namespace Belveza.DMS.EloNativeClient.Tests
 			Assert.Equal(folderid, archive.CreateStructure("¶A¶B").IDList[1]);
 			Assert.Equal("¶A¶B", archive.GetArcPath(folderid, true).ArcPath);
 			Assert.Equal("¶A", ((EloPathInformation)((IDmsRepository)archive).GetArcPath(folderid.ToString())).ArcPath);
+			Assert.Equal("¶A¶B", ((EloPathInformation)((IDmsRepository)archive).GetArcPath(folderid.ToString(), true)).ArcPath);
 			Assert.Equal(info.GUIDList[0], archive.GetArcPath(folderid).GUIDList[0]);
 
 			int slashid = (int)archive.CreateStructure("/A/B").IDList[1];
 			Assert.Equal(slashid, archive.LookupIndex("/A/B"));
+
+			IDbConnection connection = archive.Connection;
+			EloArchiveHelper helper = archive.ELOHelper;
+			((IDisposable)archive).Dispose();
+			Assert.Equal(ConnectionState.Closed, connection.State);
+			Assert.False(helper.Connected);
 		}
 
 		[Fact]
@@ -120,6 +127,11 @@ namespace Belveza.DMS.EloNativeClient.Tests
 			ArchiveFixture.Execute(archive, "UPDATE objekte SET objflags = 9 WHERE objid = " + folderid);
 			Assert.Equal(EloSortOrder.AlphabeticReverse, archive.GetSortOrder(folderid));
 			Assert.Equal(new string[] { "gamma", "beta", "alpha" }, shorts(archive.GetObjectTable(folderid)));
+
+			IDmsObject folder = archive.ReadObject(folderid);
+			folder.Memo = "renamed";
+			folder.Update();
+			Assert.Equal(EloSortOrder.AlphabeticReverse, archive.GetSortOrder(folderid));
 		}
 
 		[Fact]
@@ -237,7 +249,7 @@ namespace Belveza.DMS.EloNativeClient.Tests
 			EloArchive archive = m_fixture.OpenArchive();
 			DmsDocument doc = ArchiveFixture.AddDocument(archive, 1, "approve me", "", "");
 			ArchiveFixture.Execute(archive, "INSERT INTO workflowtempl (wf_flowid, wf_nodeid, wf_flow_name, wf_name, wf_alert_begin, wf_nodeflags) VALUES (1, 0, 'Approval', 'Approval', 0, 0)");
-			ArchiveFixture.Execute(archive, "INSERT INTO workflowtempl (wf_flowid, wf_nodeid, wf_flow_name, wf_name, wf_alert_wait) VALUES (1, 1, 'Approval', 'Check', 60)");
+			ArchiveFixture.Execute(archive, "INSERT INTO workflowtempl (wf_flowid, wf_nodeid, wf_flow_name, wf_name, wf_alert_wait) VALUES (1, 1, 'Approval', 'Check', 100000)");
 
 			int flowid = archive.StartWorkflow(doc.ID, "Approve invoice", "Approval");
 			Assert.Equal(1, flowid);
@@ -251,6 +263,10 @@ namespace Belveza.DMS.EloNativeClient.Tests
 			Assert.IsType<DmsWorkflowDiagram>(overdue.Node);
 			Assert.Equal(flowid, overdue.Node.WorkflowID);
 			Assert.Equal(DmsWorkflowRowFlags.Overdue, overdue.Flags);
+			Assert.Empty(archive.WorkflowManager.GetOverdueNodes(0).Rows);
+			DmsWorkflowTableRow due = Assert.Single(archive.WorkflowManager.GetOverdueNodes(100000).Rows);
+			Assert.Equal("Check", due.Node.Name);
+			Assert.Equal(DmsWorkflowRowFlags.Normal, due.Flags);
 
 			Assert.Equal(1, archive.SetWorkflowText(flowid, 1, "Check twice"));
 			Assert.Equal("Check twice", archive.WorkflowManager.GetActiveNodes()[0].Name);
@@ -283,13 +299,16 @@ namespace Belveza.DMS.EloNativeClient.Tests
 			DmsDocVersion clash = new DmsDocVersion();
 			clash.DocumentID = 5;
 			second.Versions.Add(clash);
-			Assert.False(archive.Update(second));
+			Assert.Throws<SqlException>(() => archive.Update(second));
 			Assert.Null(archive.ReadObject(second.GUID));
 			Assert.Equal(new string[] { "first" }, shorts(archive.GetObjectTable(1)));
 
 			Assert.Throws<SqlException>(() => archive.GetDataTable("SELECT * FROM nosuchtable"));
 			Assert.Equal(-1, archive.LookupIndex("¶No¶Such¶Path"));
 			Assert.Equal(-1, archive.LookupMaskName("NoSuchMask"));
+			ArchiveFixture.Execute(archive, "INSERT INTO workflowtempl (wf_flowid, wf_nodeid, wf_flow_name) VALUES (1, 0, 'Approval')");
+			ArchiveFixture.Execute(archive, "DROP TABLE workflowactivedoc");
+			Assert.Throws<SqlException>(() => archive.StartWorkflow(first.ID, "Approve", "Approval"));
 
 			// No SQL Server listens at DBHostName: the connection fails although the ELO server is there.
 			SqlServerStandIn stopped = new SqlServerStandIn(Path.Combine(m_fixture.Folder, "stopped"));

@@ -37,7 +37,10 @@ namespace Belveza.DMS.EloNativeClient.ELO
 
         IDmsRepository IDmsRepository.CloneConnection()
         {
-            return this;
+            EloArchive clone = new EloArchive();
+            clone.Config = m_config;
+            clone.UserID = m_userid;
+            return clone;
         }
 
         IDmsDocument IDmsRepository.CreateDocument()
@@ -46,6 +49,12 @@ namespace Belveza.DMS.EloNativeClient.ELO
         }
         void IDisposable.Dispose()
         {
+            if (m_connection != null)
+                m_connection.Dispose();
+            m_connection = null;
+            if (m_elohelper != null)
+                m_elohelper.Disconnect();
+            m_elohelper = null;
         }
         string IDmsRepository.GetDocumentPath(ref int objectid, ref int documentid)
         {
@@ -69,7 +78,7 @@ namespace Belveza.DMS.EloNativeClient.ELO
 
         DmsPathInformation IDmsRepository.GetArcPath(string objectid, bool includeLast)
         {
-            return GetArcPath(objectid);
+            return GetArcPath(lookupID(objectid), includeLast);
         }
 
         IDmsUserList IDmsRepository.GetUserList(string searchTerm, bool showUsers, bool showGroups)
@@ -619,7 +628,7 @@ namespace Belveza.DMS.EloNativeClient.ELO
                 mainrow["objstatus"] = obj.Status;
                 mainrow["objhistcount"] = obj.HistCount;
                 mainrow["objtstamp"] =DmsTimestamp.Now.ToString();
-                mainrow["objflags"] = (obj.ObjectType >= 254) ? 1073741824 : 1073741825;
+                mainrow["objflags"] = (obj.Flags != 0) ? obj.Flags : ((obj.ObjectType >= 254) ? 1073741824 : 1073741825);
                 mainrow["replset"] = obj.Replset;
 
                 dbUpdate(maintable);
@@ -684,8 +693,10 @@ namespace Belveza.DMS.EloNativeClient.ELO
             }
             catch (Exception)
             {
-                m_transaction.Rollback();
+                if (m_transaction != null)
+                    m_transaction.Rollback();
                 m_transaction = null;
+                throw;
             }
 
             return result;
@@ -1015,6 +1026,8 @@ namespace Belveza.DMS.EloNativeClient.ELO
 
                 if (connection == null || connection.State == ConnectionState.Closed || connection.State == ConnectionState.Broken)
                 {
+                    if (connection != null)
+                        connection.Dispose();
                     if (m_config.DBType == "SQL")
                     {
                         connstr = string.Format("Data Source={0};Initial Catalog={1};", m_config.DBHostName, m_config.ArcName);
@@ -1373,7 +1386,7 @@ namespace Belveza.DMS.EloNativeClient.ELO
                                 "INNER JOIN {1} ON objid = objectid WHERE relstatus = 0 AND objstatus = 0 " +
                                 "AND objshort = '{2}' AND parentid = {3}",
                                 GetTableName(Tables.Objects), GetTableName(Tables.Relation),
-                                    dbEscapeString(text), parent);
+                                    text.Replace("'", "''"), parent);
                 DataTable table = dbGetDataTable(sql);
 
                 if (table.Rows.Count > 0)
@@ -1581,8 +1594,10 @@ namespace Belveza.DMS.EloNativeClient.ELO
                 }
                 catch (Exception)
                 {
-                    m_transaction.Rollback();
+                    if (m_transaction != null)
+                        m_transaction.Rollback();
                     m_transaction = null;
+                    throw;
                 }
             }
 

@@ -35,12 +35,13 @@ namespace Belveza.DMS.EloNativeClient.ELO.Workflow
 
         private DmsWorkflowTable getWorkflowTable(bool overDueNodes,bool overDueDiagrams,int reminderTime)
         {
-            string whereOverDue = string.Format(" wf_alert_begin <> -1 " +
-            " AND (CASE WHEN wf_alert_begin-{0} <= (DATEDIFF(n, '18991230', GETDATE()) - wf_activate) THEN 1 ELSE 0 END) = 1", reminderTime);
+            string timeLimit = overDueNodes ? "wf_alert_wait" : "wf_alert_begin";
+            string whereOverDue = string.Format(" {1} <> -1 " +
+            " AND (CASE WHEN {1}-{0} <= (DATEDIFF(n, '18991230', GETDATE()) - wf_activate) THEN 1 ELSE 0 END) = 1", reminderTime, timeLimit);
 
             string workflowThreads = string.Format("SELECT *, (DATEDIFF(n, '18991230', GETDATE()) - wf_activate) wf_runtime FROM {0} " +
-                "WHERE wf_nodeid = 0 AND {1} ORDER BY wf_flowid, wf_nodeid", m_archive.GetTableName(Tables.WorkflowDocuments),
-                whereOverDue, reminderTime);
+                "WHERE {2} AND {1} ORDER BY wf_flowid, wf_nodeid", m_archive.GetTableName(Tables.WorkflowDocuments),
+                whereOverDue, overDueNodes ? "wf_nodeid <> 0 AND wf_is_next = 1" : "wf_nodeid = 0");
 
             DataTable dtWorkflowThreads = m_archive.GetDataTable(workflowThreads);
 
