@@ -60,6 +60,7 @@ namespace Belveza.DMS.EloNativeClient.ELO
 			if (key != null)
 			{			
 				retVal = key.GetSubKeyNames();		
+				key.Close();
 			}
 	
 			return retVal;

@@ -78,11 +78,13 @@ namespace Belveza.DMS.EloNativeClient.ZLib
 		
 		public void Flush()
 		{
-			m_zipFile.CommitUpdate();			
+			if (m_zipFile.IsUpdating)
+				m_zipFile.CommitUpdate();			
 		}
 
 		public void Open(string fileName)
 		{
+			Close();
 			if (System.IO.File.Exists(fileName))
 			{
 				System.IO.FileInfo fi = new System.IO.FileInfo(fileName);
