@@ -345,14 +345,14 @@ namespace Belveza.DMS.EloNativeClient.ELO
 
         private int lookupID(string guid)
         {
-            if (Utils.IsNumeric(guid.ToString()))
+            if (Utils.IsNumeric(guid))
             {
                 return Convert.ToInt32(guid);
             }
             else
             {
                 string sql = string.Format("SELECT objid FROM {0} WHERE objguid = '{1}'", GetTableName(Tables.Objects), guid.Replace("'", "''"));
-                return (int)lookupSingleValue(sql, (object)0);
+                return (int)lookupSingleValue(sql, 0);
             }
         }
 
@@ -1141,7 +1141,7 @@ namespace Belveza.DMS.EloNativeClient.ELO
                     DataRowEx row = (DataRowEx)table.Rows[0];
                     if (baseobjectid != objid | includelast)
                     {
-                        info.ShortList.Add((object)row["objshort"]);
+                        info.ShortList.Add(row["objshort"]);
                         info.IDList.Add(row["objid"]);
                         info.GUIDList.Add(parseGuid((string)row["objguid"]));
                     }
