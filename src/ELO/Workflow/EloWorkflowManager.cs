@@ -50,15 +50,14 @@ namespace Belveza.DMS.EloNativeClient.ELO.Workflow
             foreach (DataRow row in dtWorkflowThreads.Rows)
             {
                 DataRowEx xRow = (DataRowEx)row;
-                DmsWorkflowNode node = readNodeInternal((DataRowEx)row);
+                DmsWorkflowNode node = readNodeInternal(xRow);
                 DmsWorkflowRowFlags dmsWrFlags = DmsWorkflowRowFlags.Normal;
                 
                 //runtime in minutes.
                 int rt = (int)xRow.GetValue("wf_runtime");
          
-                int day = m_archive.getELODate(DateTime.Now);
                 int st = 0;
-                int ct = countWeekDays(node.EnterDate, DateTime.Now, ref st); 
+                countWeekDays(node.EnterDate, DateTime.Now, ref st);
                 
                 if ((node.Flags & 128) == 128)
                 {
@@ -95,19 +94,19 @@ namespace Belveza.DMS.EloNativeClient.ELO.Workflow
             if (wf_nodeid == 0)
             {
                 retVal = new DmsWorkflowDiagram();
-                ((DmsWorkflowDiagram)retVal).TimeLimit = (int)row.GetValue("wf_alert_begin", (int)-1);
-                ((DmsWorkflowDiagram)retVal).TimeLimitUserID = (int)row.GetValue("wf_alert_to", (int)-1);
+                ((DmsWorkflowDiagram)retVal).TimeLimit = (int)row.GetValue("wf_alert_begin", -1);
+                ((DmsWorkflowDiagram)retVal).TimeLimitUserID = (int)row.GetValue("wf_alert_to", -1);
             }
             else
                 retVal = new DmsWorkflowNode();
 
                 retVal.WorkflowID = (int)row.GetValue("wf_flowid", 0);
                 retVal.NodeID = (int)row.GetValue("wf_nodeid", 0);
-                retVal.NodeType = (int)row.GetValue("wf_node_type", (int)0);
+                retVal.NodeType = (int)row.GetValue("wf_node_type", 0);
                 retVal.Name = (string)row.GetValue("wf_name", "");
                 retVal.Flags = (int)row.GetValue("wf_nodeflags", 0);
                 retVal.Comment = (string)row.GetValue("wf_comment", "");
-                retVal.AlertWait = (int)row.GetValue("wf_alert_wait", (int)-1);
+                retVal.AlertWait = (int)row.GetValue("wf_alert_wait", -1);
                 retVal.PosX = (int)row.GetValue("pos_x", 0);
                 retVal.PosY = (int)row.GetValue("pos_y", 0);
                 retVal.Priority = (int)row.GetValue("wf_prio", 0);
@@ -115,8 +114,8 @@ namespace Belveza.DMS.EloNativeClient.ELO.Workflow
                 retVal.ObjectID = (int)row.GetValue("wf_eloobjid", 0);
                 retVal.IsNext = (bool)row.GetValue("wf_is_next", false);
 
-                retVal.EnterDate = m_archive.convertELODate(((int)row.GetValue("wf_activate", (int)-1)));
-                retVal.FinishDate = m_archive.convertELODate(((int)row.GetValue("wf_terminate", (int)-1)));
+                retVal.EnterDate = m_archive.convertELODate((int)row.GetValue("wf_activate", -1));
+                retVal.FinishDate = m_archive.convertELODate((int)row.GetValue("wf_terminate", -1));
 
             return retVal;
 
