@@ -199,10 +199,10 @@ namespace Belveza.DMS.EloNativeClient.ELO.Replication
 				for (int i=0;i<table.Rows.Count;i++)
 				{
 					DataRowEx r = (DataRowEx) table.Rows[i];
-					XmlNode mask = root.AppendChild (xml.CreateElement ("replset"));
+					XmlNode replset = root.AppendChild (xml.CreateElement ("replset"));
 
 					foreach (DataColumn c in table.Columns)
-						mask.Attributes.SetNamedItem(xml.CreateAttribute (c.ColumnName)).InnerText = Convert.ToString(r.GetValue(c.ColumnName));
+						replset.Attributes.SetNamedItem(xml.CreateAttribute (c.ColumnName)).InnerText = Convert.ToString(r.GetValue(c.ColumnName));
 				}
 				 
 			}
@@ -254,7 +254,7 @@ namespace Belveza.DMS.EloNativeClient.ELO.Replication
 					if (!Directory.Exists (m_exportpath)) Directory.CreateDirectory (m_exportpath);
 					this.ExportSingleObject (parent.ID,false,false,ref dummy);
 				}
-				dt = (DataTable) this.m_eloarchive.GetObjectTable (parent.ID);
+				dt = this.m_eloarchive.GetObjectTable (parent.ID);
 
 				foreach (DataRow dr in dt.Rows)
 				{
@@ -352,9 +352,9 @@ namespace Belveza.DMS.EloNativeClient.ELO.Replication
 
 						if (exportdocs)
 						{
-							int local_documentid = version.DocumentID;
-							string path = this.m_eloarchive.ELOHelper.GetDocumentPath (local_documentid);
-							string newpath = Path.Combine (m_exportpath,local_documentid.ToString("X8") + Path.GetExtension (path));
+							int documentid = version.DocumentID;
+							string path = this.m_eloarchive.ELOHelper.GetDocumentPath (documentid);
+							string newpath = Path.Combine (m_exportpath,documentid.ToString("X8") + Path.GetExtension (path));
 
 							if (File.Exists (path))
 							{
@@ -547,30 +547,30 @@ namespace Belveza.DMS.EloNativeClient.ELO.Replication
 			{
 				xml.Load (filename);
 
-				XmlNode masks = xml.SelectSingleNode ("replsets");
+				XmlNode replsets = xml.SelectSingleNode ("replsets");
 
-				foreach (XmlNode mask in masks.ChildNodes)
+				foreach (XmlNode replset in replsets.ChildNodes)
 				{
-					string sql = string.Format ("SELECT * FROM {0} WHERE rsid = {1}",m_eloarchive.GetTableName (Tables.ReplsetNames),Convert.ToInt32 (mask.Attributes["rsid"].InnerText));
-					DataTable dtmask = m_eloarchive.dbGetDataTable (sql);
-					DataRowEx dtm = null;
+					string sql = string.Format ("SELECT * FROM {0} WHERE rsid = {1}",m_eloarchive.GetTableName (Tables.ReplsetNames),Convert.ToInt32 (replset.Attributes["rsid"].InnerText));
+					DataTable dtreplset = m_eloarchive.dbGetDataTable (sql);
+					DataRowEx dtr = null;
 
-					if (dtmask.Rows.Count == 0)
+					if (dtreplset.Rows.Count == 0)
 					{
-						dtm = (DataRowEx) dtmask.NewRow();
-						dtmask.Rows.Add (dtm);
+						dtr = (DataRowEx) dtreplset.NewRow();
+						dtreplset.Rows.Add (dtr);
 					}
 					else
-						dtm = (DataRowEx) dtmask.Rows[0];
+						dtr = (DataRowEx) dtreplset.Rows[0];
 					
-					foreach (XmlAttribute att in mask.Attributes)
+					foreach (XmlAttribute att in replset.Attributes)
 					{
-						DataColumn c = dtmask.Columns[att.Name];
+						DataColumn c = dtreplset.Columns[att.Name];
 						if (c != null)
-							dtm[c.ColumnName] = Convert.ChangeType(att.InnerText,c.DataType);
+							dtr[c.ColumnName] = Convert.ChangeType(att.InnerText,c.DataType);
 					}
 
-					m_eloarchive.dbUpdate (dtmask);
+					m_eloarchive.dbUpdate (dtreplset);
 				}
 			}
 			catch (Exception)
@@ -677,7 +677,7 @@ namespace Belveza.DMS.EloNativeClient.ELO.Replication
 				//keys
 				if (root.SelectSingleNode ("keys") != null)
 				{
-					XmlNode keysroot = (XmlNode) root.SelectSingleNode ("keys");
+					XmlNode keysroot = root.SelectSingleNode ("keys");
 				
 					foreach (XmlNode key in keysroot.ChildNodes)
 					{
@@ -809,12 +809,11 @@ namespace Belveza.DMS.EloNativeClient.ELO.Replication
 				parent.Update();
 				if (recursive && parent.ObjectType < OtypeRegister)
 				{
-					DataTable dt = this.m_eloarchive.GetObjectTable (objectid) as DataTable;
+					DataTable dt = this.m_eloarchive.GetObjectTable (objectid);
 
 					foreach (DataRow dr in dt.Rows)
 					{
 						int childid = (int) dr["ObjectID"];
-						int childtype = (int) dr["Type"];
 					
 						updatecount += this.SetReplInformation (childid,info,recursive);
 						updatecount++;
