@@ -206,12 +206,6 @@ namespace Belveza.DMS.EloNativeClient.ELO
             return result;
         }
 
-        internal string dbEscapeString(string str)
-        {
-            str = str.Replace("*", "%");
-            str = str.Replace("'", "''");
-            return str;
-        }
         private string dbGetKeyFieldName(Tables table)
         {
             string result = "";
